@@ -6,8 +6,6 @@ using System.Text.RegularExpressions;
 using AgileObjects.AgileMapper;
 using Newtonsoft.Json.Linq;
 using Zenrinex.Core.Base.IServices;
-using Zenrinex.Core.Base.IServices.Enums;
-using Zenrinex.Core.Base.Services.BASE;
 using Zenrinex.Core.Common;
 using Zenrinex.Core.Common.Enums;
 using Zenrinex.Core.DB.Dapper;
@@ -20,10 +18,6 @@ using Zenrinex.Core.Model.Entity;
 using Zenrinex.Core.Model.Models;
 using Microsoft.AspNetCore.Http;
 using SqlSugar;
-using Zenrinex.Core.Model.Models.EntityDto;
-using Zenrinex.Core.DataAccess;
-using Zenrinex.Core.Model.Entity.Dto;
-using Zenrinex.Core.Model.EntityDto;
 
 namespace Zenrinex.Core.Services.BASE
 {

@@ -8,18 +8,13 @@ using Microsoft.AspNetCore.Http;
 using System.Linq;
 using System.Security.Cryptography;
 using Microsoft.AspNetCore.Http.Extensions;
-using Zenrinex.Core.Base.IRepository;
 using System.Threading.Tasks;
 using Zenrinex.Core.DB.Dapper;
 using Zenrinex.Core.Model.Models;
 using System.Linq.Expressions;
-using Zenrinex.Core.WXApi.MsgApi;
-using Zenrinex.Core.Base.Entity.EntityDto;
 using Zenrinex.Core.Base.IServices;
 using Zenrinex.Core.Caches;
 using Zenrinex.Core.Model;
-using Zenrinex.Core.WXApi.HttpHelper;
-using Zenrinex.Core.WXApi.UserApi;
 using Microsoft.AspNetCore.Mvc;
 using Zenrinex.Core.Helper;
 

@@ -1,4 +1,3 @@
-using AgileObjects.AgileMapper.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,7 +6,6 @@ using System.Threading.Tasks;
 using System.Web;
 using Zenrinex.Core.Base.IServices;
 using Zenrinex.Core.Common;
-using Zenrinex.Core.IRepositories.Base;
 using Zenrinex.Core.Model.Entity;
 using Zenrinex.Core.Model.Models;
 using Zenrinex.Core.Repository.Base;

@@ -13,7 +13,6 @@ using Zenrinex.Core.Repository.Base;
 using Zenrinex.Core.Model;
 using Zenrinex.Core.Model.Entity;
 using Zenrinex.Core.UserManager;
-using Zenrinex.Core.Utilities;
 using System.Dynamic;
 
 namespace Zenrinex.Core.Services.BASE

@@ -1,0 +1,8 @@
+namespace Zenrinex.Core.Common.Enums
+{
+    public enum ModifyType
+    {
+        SAVE,
+        UPDATE
+    }
+}
