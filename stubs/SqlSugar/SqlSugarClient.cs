@@ -154,7 +154,16 @@ namespace SqlSugar
             using var connection = Connection();
             using var reader = await connection.ExecuteReaderAsync(sql, Param(parameters));
             var table = new DataTable();
-            table.Load(reader);
+            for (int i = 0; i < reader.FieldCount; i++)
+            {
+                table.Columns.Add(reader.GetName(i), typeof(object));
+            }
+            while (reader.Read())
+            {
+                var values = new object[reader.FieldCount];
+                reader.GetValues(values);
+                table.Rows.Add(values);
+            }
             return table;
         }
     }

@@ -56,7 +56,7 @@ namespace Zenrinex.Core.Model
         public string dataType { get; set; }
         public string commentText { get; set; }
         public string elementType { get; set; }
-        public string dataSourceId { get; set; }
+        public int? dataSourceId { get; set; }
         public string Comment { get; set; }
     }
 

@@ -28,7 +28,8 @@ namespace Zenrinex.Core.Services.BASE
         {
             var userInfo = new
             {
-                UserStaffID = await Db.Ado.GetIntAsync("SELECT UserStaffID FROM Ghrs_User WHERE UserId=@UserId", new { UserId = userId })
+                UserStaffID = await Db.Ado.GetIntAsync("SELECT UserStaffID FROM Ghrs_User WHERE UserId=@UserId", new { UserId = userId }),
+                UserDeptID = await Db.Ado.GetIntAsync("SELECT DeptID FROM Ghra_Staff WHERE StaffID = (SELECT UserStaffID FROM Ghrs_User WHERE UserId=@UserId)", new { UserId = userId })
             };
 
             if (date == null)
@@ -116,14 +117,14 @@ namespace Zenrinex.Core.Services.BASE
                         }
                         if (dataRole.DeptType == 7)
                         {
-                            deptIds.Add(userInfo.UserStaffID);
+                            deptIds.Add(userInfo.UserDeptID);
                         }
                         if (dataRole.DeptType == 6)
                         {
-                            var dept = depts.Where(x => x.DeptAssID == userInfo.UserStaffID).FirstOrDefault();
+                            var dept = depts.Where(x => x.DeptID == userInfo.UserDeptID).FirstOrDefault();
                             if (dept != null)
                             {
-                                await GetDeptList(depts, dept.DeptID);
+                                deptIds.AddRange((await GetDeptList(depts, dept.DeptID)).Select(x => x.DeptID.Value).ToList());
                             }
                         }
                         if (dataRole.DeptType == 5)
@@ -184,7 +185,7 @@ namespace Zenrinex.Core.Services.BASE
 
                         }
                         deptIds = deptIds.Distinct().ToList();
-                        var responce = await staffQuery.WhereIF(dataRole.AllDataBelong == 0, x => x.DataBelongID != null && dataBelongIds.Contains(x.DataBelongID.Value))
+                        var responce = await Db.Queryable<Ghra_Staff>().WhereIF(dataRole.AllDataBelong == 0, x => x.DataBelongID != null && dataBelongIds.Contains(x.DataBelongID.Value))
                             .WhereIF(dataRole.AllGrade == 0, x => x.GradeID != null && gradeIds.Contains(x.GradeID.Value))
                             .WhereIF(dataRole.AllTitle == 0, x => x.TitleID != null && titleIds.Contains(x.TitleID.Value))
                             .WhereIF(dataRole.AllZone == 0, x => x.ZoneID != null && zoneIds.Contains(x.ZoneID.Value))
@@ -415,7 +416,7 @@ namespace Zenrinex.Core.Services.BASE
 
 
             }
-            return null;
+            return new List<int>();
         }
 
         #endregion
