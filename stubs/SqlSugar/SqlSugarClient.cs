@@ -2,6 +2,7 @@
 // SQL 经 Dapper 在 "Microsoft.Data.SqlClient" 提供程序的连接上执行;表达式条件、排序与投影在取回的行上执行。
 using System.Data;
 using System.Data.Common;
+using System.Linq.Expressions;
 using System.Reflection;
 using Dapper;
 
@@ -10,6 +11,12 @@ namespace SqlSugar
     public enum DbType
     {
         SqlServer
+    }
+
+    public enum JoinType
+    {
+        Inner,
+        Left
     }
 
     public enum OrderByType
@@ -29,6 +36,7 @@ namespace SqlSugar
         AdoProvider Ado { get; }
         EntityMaintenance EntityMaintenance { get; }
         QueryableProvider<T> Queryable<T>();
+        QueryableProvider<T, T2, T3> Queryable<T, T2, T3>(Expression<Func<T, T2, T3, object[]>> joinExpression);
         InsertableProvider<T> Insertable<T>(T insertObj);
         InsertableProvider<T> Insertable<T>(List<T> insertObjs);
         UpdateableProvider<T> Updateable<T>(T updateObj) where T : class, new();
@@ -47,6 +55,11 @@ namespace SqlSugar
         public QueryableProvider<T> Queryable<T>()
         {
             return new QueryableProvider<T>(this, where => Ado.SqlQueryAsync<T>($"SELECT * FROM [{EntityMaintenance.GetEntityInfo(typeof(T)).DbTableName}]" + where));
+        }
+
+        public QueryableProvider<T, T2, T3> Queryable<T, T2, T3>(Expression<Func<T, T2, T3, object[]>> joinExpression)
+        {
+            return new QueryableProvider<T, T2, T3>(this, joinExpression);
         }
 
         public InsertableProvider<T> Insertable<T>(T insertObj)

@@ -16,5 +16,4 @@ namespace Zenrinex.Core.Helper
     }
     public static class FileHelper { public static string GetPostfixStr(string p) => throw new NotImplementedException(); public static string GetPhysicsPath() => throw new NotImplementedException(); }
     public static class DateTimeHelper { public static string ConvertToSecondString1(DateTime d) => throw new NotImplementedException(); }
-    public static class DynamicLinqFactory { public static Expression<Func<T, bool>> CreateLambda<T>(string c) => throw new NotImplementedException(); }
 }

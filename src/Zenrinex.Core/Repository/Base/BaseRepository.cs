@@ -192,12 +192,15 @@ namespace Zenrinex.Core.Repository.Base
             return new PageModel<TEntity>(pageIndex, totalCount, pageSize, list);
         }
 
-        public Task<List<TResult>> QueryMuch<T, T2, T3, TResult>(
+        /// <summary>
+        /// 三表联查
+        /// </summary>
+        public async Task<List<TResult>> QueryMuch<T, T2, T3, TResult>(
             Expression<Func<T, T2, T3, object[]>> joinExpression,
             Expression<Func<T, T2, T3, TResult>> selectExpression,
             Expression<Func<T, T2, T3, bool>> whereLambda = null) where T : class, new()
         {
-            throw new NotImplementedException();
+            return await db.Queryable(joinExpression).WhereIF(whereLambda != null, whereLambda).Select(selectExpression).ToListAsync();
         }
 
         public Task<List<long>> AddSplit(TEntity entity)
