@@ -57,6 +57,20 @@ namespace SqlSugar
             return this;
         }
 
+        /// <summary>
+        /// 查周期在两个日期之间的各分表
+        /// </summary>
+        public QueryableProvider<T> SplitTable(DateTime beginTime, DateTime endTime)
+        {
+            source = async where =>
+            {
+                var tables = await db.SplitHelper<T>().GetTablesAsync(beginTime, endTime);
+                return tables.Count == 0 ? new List<T>()
+                    : await db.Ado.SqlQueryAsync<T>($"SELECT * FROM ({string.Join(" UNION ALL ", tables.Select(x => $"SELECT * FROM [{x}]"))}) t" + where);
+            };
+            return this;
+        }
+
         public QueryableProvider<T> WithCacheIF(bool isCache)
         {
             _useCache = isCache;
@@ -99,10 +113,17 @@ namespace SqlSugar
     public class InsertableProvider<T>(SqlSugarClient db, List<T> insertObjs)
     {
         private string _tableName;
+        private bool _splitTable;
 
         public InsertableProvider<T> AS(string tableName)
         {
             _tableName = tableName;
+            return this;
+        }
+
+        public InsertableProvider<T> SplitTable()
+        {
+            _splitTable = true;
             return this;
         }
 
@@ -150,6 +171,20 @@ namespace SqlSugar
             await ExecuteCommandAsync();
             return Convert.ToInt64(key.GetValue(insertObjs[0]));
         }
+
+        /// <summary>
+        /// 逐行插入(分表时插入行日期所在的表),返回各行的雪花 id
+        /// </summary>
+        public async Task<List<long>> ExecuteReturnSnowflakeIdListAsync()
+        {
+            var ids = new List<long>();
+            foreach (var insertObj in insertObjs)
+            {
+                var tableName = _splitTable ? await db.SplitHelper<T>().CreateTableAsync(insertObj) : _tableName;
+                ids.Add(await new InsertableProvider<T>(db, new List<T> { insertObj }).AS(tableName).ExecuteReturnSnowflakeIdAsync());
+            }
+            return ids;
+        }
     }
 
     /// <summary>
@@ -158,7 +193,13 @@ namespace SqlSugar
     public class UpdateableProvider<T>(SqlSugarClient db, List<object> updateObjs)
     {
         private string[] _updateColumns, _ignoreColumns;
-        private string _where;
+        private string _where, _tableName;
+
+        public UpdateableProvider<T> AS(string tableName)
+        {
+            _tableName = tableName;
+            return this;
+        }
 
         public UpdateableProvider<T> UpdateColumns(params string[] columns)
         {
@@ -190,7 +231,7 @@ namespace SqlSugar
                 var columns = row.Keys.Where(x => !keys.Contains(x)
                     && (_updateColumns == null || _updateColumns.Contains(x, StringComparer.OrdinalIgnoreCase))
                     && (_ignoreColumns == null || !_ignoreColumns.Contains(x, StringComparer.OrdinalIgnoreCase)));
-                var sql = $"UPDATE [{entityInfo.DbTableName}] SET {string.Join(", ", columns.Select(x => $"[{x}] = @{x}"))} WHERE {string.Join(" AND ", keys.Select(x => $"[{x}] = @{x}"))}";
+                var sql = $"UPDATE [{_tableName ?? entityInfo.DbTableName}] SET {string.Join(", ", columns.Select(x => $"[{x}] = @{x}"))} WHERE {string.Join(" AND ", keys.Select(x => $"[{x}] = @{x}"))}";
                 count += await db.Ado.ExecuteCommandAsync(string.IsNullOrWhiteSpace(_where) ? sql : $"{sql} AND ({_where})", row);
             }
             return count;
@@ -206,6 +247,13 @@ namespace SqlSugar
     {
         private readonly List<object> _pkValues = new();
         private Expression<Func<T, bool>> _where;
+        private string _tableName;
+
+        public DeleteableProvider<T> AS(string tableName)
+        {
+            _tableName = tableName;
+            return this;
+        }
 
         public DeleteableProvider<T> In(params object[] pkValues)
         {
@@ -226,7 +274,7 @@ namespace SqlSugar
             {
                 _pkValues.AddRange((await db.Queryable<T>().Where(_where).ToListAsync()).Select(entityInfo.PrimaryKey.PropertyInfo.GetValue));
             }
-            return await db.Ado.ExecuteCommandAsync($"DELETE FROM [{entityInfo.DbTableName}] WHERE [{entityInfo.PrimaryKey.DbColumnName}] IN @pkValues", new { pkValues = _pkValues }) > 0;
+            return await db.Ado.ExecuteCommandAsync($"DELETE FROM [{_tableName ?? entityInfo.DbTableName}] WHERE [{entityInfo.PrimaryKey.DbColumnName}] IN @pkValues", new { pkValues = _pkValues }) > 0;
         }
     }
 }

@@ -44,6 +44,7 @@ namespace SqlSugar
         UpdateableProvider<T> Updateable<T>(object updateDynamicObject) where T : class, new();
         DeleteableProvider<T> Deleteable<T>() where T : class, new();
         DeleteableProvider<T> Deleteable<T>(T deleteObj) where T : class, new();
+        SplitTableContext<T> SplitHelper<T>();
     }
 
     public class SqlSugarClient(ConnectionConfig config) : ISqlSugarClient
@@ -95,6 +96,11 @@ namespace SqlSugar
         public DeleteableProvider<T> Deleteable<T>(T deleteObj) where T : class, new()
         {
             return new DeleteableProvider<T>(this).In(EntityMaintenance.GetEntityInfo(typeof(T)).PrimaryKey.PropertyInfo.GetValue(deleteObj));
+        }
+
+        public SplitTableContext<T> SplitHelper<T>()
+        {
+            return new SplitTableContext<T>(this);
         }
     }
 

@@ -203,29 +203,37 @@ namespace Zenrinex.Core.Repository.Base
             return await db.Queryable(joinExpression).WhereIF(whereLambda != null, whereLambda).Select(selectExpression).ToListAsync();
         }
 
-        public Task<List<long>> AddSplit(TEntity entity)
+        /// <summary>
+        /// 插入分表(行日期所在的表,不存在时建立),返回雪花ID
+        /// </summary>
+        public async Task<List<long>> AddSplit(TEntity entity)
         {
-            throw new NotImplementedException();
+            return await db.Insertable(entity).SplitTable().ExecuteReturnSnowflakeIdListAsync();
         }
 
-        public Task<bool> UpdateSplit(TEntity entity, DateTime dateTime)
+        public async Task<bool> UpdateSplit(TEntity entity, DateTime dateTime)
         {
-            throw new NotImplementedException();
+            return await db.Updateable(entity).AS(db.SplitHelper<TEntity>().GetTableName(dateTime)).ExecuteCommandHasChangeAsync();
         }
 
-        public Task<bool> DeleteSplit(TEntity entity, DateTime dateTime)
+        public async Task<bool> DeleteSplit(TEntity entity, DateTime dateTime)
         {
-            throw new NotImplementedException();
+            return await db.Deleteable(entity).AS(db.SplitHelper<TEntity>().GetTableName(dateTime)).ExecuteCommandHasChangeAsync();
         }
 
-        public Task<TEntity> QueryByIdSplit(object objId)
+        /// <summary>
+        /// 在实体的所有分表中按ID查询
+        /// </summary>
+        public async Task<TEntity> QueryByIdSplit(object objId)
         {
-            throw new NotImplementedException();
+            return await db.Queryable<TEntity>().SplitTable(DateTime.MinValue, DateTime.MaxValue).In(objId).FirstAsync();
         }
 
-        public Task<PageModel<TEntity>> QueryPageSplit(Expression<Func<TEntity, bool>> whereExpression, DateTime beginTime, DateTime endTime, int pageIndex = 1, int pageSize = 20, string orderByFields = null)
+        public async Task<PageModel<TEntity>> QueryPageSplit(Expression<Func<TEntity, bool>> whereExpression, DateTime beginTime, DateTime endTime, int pageIndex = 1, int pageSize = 20, string orderByFields = null)
         {
-            throw new NotImplementedException();
+            RefAsync<int> totalCount = 0;
+            var list = await db.Queryable<TEntity>().SplitTable(beginTime, endTime).OrderBy(orderByFields).WhereIF(whereExpression != null, whereExpression).ToPageListAsync(pageIndex, pageSize, totalCount);
+            return new PageModel<TEntity>(pageIndex, totalCount, pageSize, list);
         }
     }
 }
