@@ -48,7 +48,7 @@ namespace Zenrinex.Core.Tests
 
     public static class TestDb
     {
-        public const string DemoTable = "CREATE TABLE Demo (Id BIGINT PRIMARY KEY, Code NVARCHAR(50), Name NVARCHAR(100), DataBelongID INT, CreateBy BIGINT, CreateTime DATETIME, UpdateBy BIGINT, UpdateTime DATETIME, IsEnable INT);";
+        public const string DemoTable = "CREATE TABLE Demo (Id INTEGER PRIMARY KEY, Code NVARCHAR(50), Name NVARCHAR(100), DataBelongID INT, CreateBy BIGINT, CreateTime DATETIME, UpdateBy BIGINT, UpdateTime DATETIME, IsEnable INT DEFAULT 1);";
 
         /// <summary>
         /// 新库(GHR 表与 Demo 表,再执行 sql),用户 userId 登录,返回 Demo 的服务
