@@ -48,6 +48,8 @@ namespace Zenrinex.Core.Tests
 
     public static class TestDb
     {
+        private static int _count;
+
         public const string DemoTable = "CREATE TABLE Demo (Id INTEGER PRIMARY KEY, Code NVARCHAR(50), Name NVARCHAR(100), DataBelongID INT, CreateBy BIGINT, CreateTime DATETIME, UpdateBy BIGINT, UpdateTime DATETIME, IsEnable INT DEFAULT 1);";
 
         /// <summary>
@@ -56,7 +58,9 @@ namespace Zenrinex.Core.Tests
         public static DemoService Create(string sql = "", long userId = 1, ICaching caching = null)
         {
             DbProviderFactories.RegisterFactory("Microsoft.Data.SqlClient", SqlServerFactory.Instance);
-            DbAccess.ConnectionString = "Data Source=" + Path.GetTempFileName();
+            var file = Path.Combine(AppContext.BaseDirectory, $"test{++_count}.db");
+            File.Delete(file);
+            DbAccess.ConnectionString = "Data Source=" + file;
             var db = new SqlSugarClient(new ConnectionConfig { ConnectionString = DbAccess.ConnectionString, DbType = DbType.SqlServer });
             db.Ado.ExecuteCommandAsync(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "DB", "Schema.sql")) + DemoTable + sql).GetAwaiter().GetResult();
             var context = new DefaultHttpContext();
