@@ -25,6 +25,8 @@ namespace Stubs.SqlServer
             sql = Regex.Replace(sql, @"\bLEN\s*\(", "LENGTH(", Options);
             sql = Regex.Replace(sql, @"\bOPENJSON\s*\(", "json_each(", Options);
             sql = Regex.Replace(sql, @"!\s+=", "!=");
+            // DECIMAL/NUMERIC 列存为 REAL: SQL Server 一列一种数值类型,SQLite 的 NUMERIC 亲和性却把整数值存为整数
+            sql = Regex.Replace(sql, @"\b(?:DECIMAL|NUMERIC)\b(\s*\(\s*\d+\s*(,\s*\d+\s*)?\))?", m => sql.Take(m.Index).Count(x => x == '\'') % 2 == 0 ? "REAL" : m.Value, Options);
             sql = Regex.Replace(sql, @"\bINT\s+IDENTITY\s*\(\s*1\s*,\s*1\s*\)", "INTEGER", Options);
             sql = Regex.Replace(sql, @"\bSCOPE_IDENTITY\s*\(\s*\)", "last_insert_rowid()", Options);
             sql = Regex.Replace(sql, @"\(\s*max\s*\)", "", Options);

@@ -9,14 +9,14 @@ namespace SqlSugar
     public class QueryableProvider<T>(SqlSugarClient db, Func<string, Task<List<T>>> source)
     {
         private readonly List<Func<T, bool>> _filters = new();
-        private string _where = "", _orderBy = "";
+        private string _where = "", _orderBy = "", _in = "";
         private Func<IEnumerable<T>, IEnumerable<T>> _sort = x => x;
         private int _take = int.MaxValue;
         private bool _useCache;
 
         public QueryableProvider<T> Where(Expression<Func<T, bool>> expression)
         {
-            _filters.Add(expression.Compile());
+            _filters.Add(SqlExpression.Compile(expression));
             return this;
         }
 
@@ -35,6 +35,7 @@ namespace SqlSugar
         {
             var key = db.EntityMaintenance.GetEntityInfo(typeof(T)).PrimaryKey.PropertyInfo;
             _filters.Add(x => pkValues.Any(id => Convert.ToString(id) == Convert.ToString(key.GetValue(x))));
+            _in += " IN " + string.Join(",", pkValues);
             return this;
         }
 
@@ -58,13 +59,15 @@ namespace SqlSugar
         }
 
         /// <summary>
-        /// 查周期在两个日期之间的各分表
+        /// 查周期在两个日期之间的各分表中,分表日期在两个日期之间的行
         /// </summary>
         public QueryableProvider<T> SplitTable(DateTime beginTime, DateTime endTime)
         {
+            var splitHelper = db.SplitHelper<T>();
+            _filters.Add(x => splitHelper.GetSplitTime(x) >= beginTime && splitHelper.GetSplitTime(x) <= endTime);
             source = async where =>
             {
-                var tables = await db.SplitHelper<T>().GetTablesAsync(beginTime, endTime);
+                var tables = await splitHelper.GetTablesAsync(beginTime, endTime);
                 return tables.Count == 0 ? new List<T>()
                     : await db.Ado.SqlQueryAsync<T>($"SELECT * FROM ({string.Join(" UNION ALL ", tables.Select(x => $"SELECT * FROM [{x}]"))}) t" + where);
             };
@@ -86,7 +89,7 @@ namespace SqlSugar
         public async Task<List<T>> ToListAsync()
         {
             var sql = " WHERE 1=1" + _where + _orderBy;
-            var cacheKey = typeof(T) + sql;
+            var cacheKey = typeof(T) + sql + _in;
             var rows = _useCache && db.DataCache.TryGetValue(cacheKey, out var cached) ? (List<T>)cached : await source(sql);
             if (_useCache) db.DataCache[cacheKey] = rows;
             return _sort(rows.Where(x => _filters.All(filter => filter(x)))).Take(_take).ToList();

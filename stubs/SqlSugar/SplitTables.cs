@@ -51,11 +51,19 @@ namespace SqlSugar
         }
 
         /// <summary>
+        /// 实体的分表日期([SplitField] 属性的值)
+        /// </summary>
+        internal DateTime GetSplitTime(T entity)
+        {
+            return (DateTime)_entityInfo.Columns.First(x => x.PropertyInfo.GetCustomAttribute<SplitFieldAttribute>() != null).PropertyInfo.GetValue(entity);
+        }
+
+        /// <summary>
         /// 实体所在的表,不存在时按实体建表
         /// </summary>
         internal async Task<string> CreateTableAsync(T entity)
         {
-            var tableName = GetTableName((DateTime)_entityInfo.Columns.First(x => x.PropertyInfo.GetCustomAttribute<SplitFieldAttribute>() != null).PropertyInfo.GetValue(entity));
+            var tableName = GetTableName(GetSplitTime(entity));
             if (await db.Ado.GetIntAsync("SELECT COUNT(1) FROM sys.tables WHERE name = @name", new { name = tableName }) == 0)
             {
                 var columns = _entityInfo.Columns.Select(x => $"[{x.DbColumnName}] {ColumnType(x.PropertyInfo.PropertyType)}{(x.IsPrimarykey ? " PRIMARY KEY" : "")}");

@@ -51,7 +51,9 @@ namespace Zenrinex.Core.Tests
             var (service, ids) = await Seed(TestDb.Create());
             Assert.Equal("甲", (await service.QueryById(ids[0], true)).Name);
             await service.Update(ids[0], new DemoEdit { Name = "改" });
+            await service.Update(ids[1], new DemoEdit { Name = "改" });
             Assert.Equal("甲", (await service.QueryById(ids[0], true)).Name);
+            Assert.Equal("改", (await service.QueryById(ids[1], true)).Name);
             Assert.Equal("改", (await service.QueryById(ids[0], false)).Name);
         }
 

@@ -13,7 +13,7 @@ INSERT INTO Ghra_Staff (StaffID, DeptID, DataBelongID) VALUES (10, 2, 100), (11,
         private static string Role(int deptType, int dataRoleType, int allDataBelong) => $@"
 INSERT INTO Ghrs_DataRole VALUES ({deptType}, 'R{deptType}', {dataRoleType}, {deptType}, {allDataBelong}, 1, 1, 1, 1, 1, 1);
 INSERT INTO Ghrs_UserDataRole VALUES (1, {deptType}, 1);
-INSERT INTO Ghrs_DataRoleDetail VALUES ({deptType}, 2, 100, 0, 1), ({deptType}, 1, 4, 1, 1);";
+INSERT INTO Ghrs_DataRoleDetail VALUES ({deptType}, 2, 100, 0, 1), ({deptType}, 1, 4, 1, 1), ({deptType}, 1, 3, 0, 1);";
 
         [Theory]
         [InlineData("7", 1, 1, new[] { 10, 12 })]
@@ -22,7 +22,7 @@ INSERT INTO Ghrs_DataRoleDetail VALUES ({deptType}, 2, 100, 0, 1), ({deptType}, 
         [InlineData("4", 1, 1, new[] { 10, 14, 15 })]
         [InlineData("3", 1, 1, new[] { 10, 11 })]
         [InlineData("2", 1, 0, new[] { 10, 11, 12 })]
-        [InlineData("1", 1, 1, new[] { 10, 14, 15 })]
+        [InlineData("1", 1, 1, new[] { 10, 13, 14, 15 })]
         [InlineData("3,5", 1, 1, new[] { 10, 11, 14 })]
         [InlineData("1", 2, 1, new[] { 10, 11, 12, 13, 14, 15, 16 })]
         public async Task GetStaffByUser_ListHoldsExactlyTheStaffThatTheSingleCheckAccepts(string deptTypes, int dataRoleType, int allDataBelong, int[] expected)

@@ -26,7 +26,7 @@ namespace Zenrinex.Core.Tests
             var jan = new DemoLog { Name = "一月末", CreateTime = new DateTime(2026, 1, 31, 23, 59, 59) };
             var feb = new DemoLog { Name = "二月初", CreateTime = new DateTime(2026, 2, 1) };
             var mar = new DemoLog { Name = "三月", CreateTime = new DateTime(2026, 3, 15) };
-            foreach (var log in new[] { jan, feb, mar })
+            foreach (var log in new[] { jan, feb, mar, new DemoLog { Name = "二月末", CreateTime = new DateTime(2026, 2, 20) } })
             {
                 var ids = await service.AddSplit(log);
                 Assert.Equal(log.Id, ids.Single());

@@ -25,6 +25,7 @@ namespace Zenrinex.Core.Tests
         public string Code { get; set; }
         public string Name { get; set; }
         public int? DataBelongID { get; set; }
+        public decimal? Hours { get; set; }
         public long? CreateBy { get; set; }
         public DateTime? CreateTime { get; set; }
         public long? UpdateBy { get; set; }
@@ -50,7 +51,7 @@ namespace Zenrinex.Core.Tests
     {
         private static int _count;
 
-        public const string DemoTable = "CREATE TABLE Demo (Id INTEGER PRIMARY KEY, Code NVARCHAR(50), Name NVARCHAR(100), DataBelongID INT, CreateBy BIGINT, CreateTime DATETIME, UpdateBy BIGINT, UpdateTime DATETIME, IsEnable INT DEFAULT 1);";
+        public const string DemoTable = "CREATE TABLE Demo (Id INTEGER PRIMARY KEY, Code NVARCHAR(50), Name NVARCHAR(100), DataBelongID INT, Hours DECIMAL(18, 2), CreateBy BIGINT, CreateTime DATETIME, UpdateBy BIGINT, UpdateTime DATETIME, IsEnable INT DEFAULT 1);";
 
         /// <summary>
         /// 新库(GHR 表与 Demo 表,再执行 sql),用户 userId 登录,返回 Demo 的服务

@@ -163,8 +163,7 @@ namespace Zenrinex.Core.Services.BASE
                                   AND DataRoleID = @DataRoleID
                                   AND DataTypeID = 1
                                   AND IncludeSub = 0", new { DataRoleID = dataRole.DataRoleID });
-                            if (!_deptIds.Any())
-                            {
+                            deptIds.AddRange(_deptIds);
                                 _deptIds = await Db.Ado.SqlQueryAsync<int>(@"SELECT DataID
                   FROM Ghrs_DataRoleDetail
                   WHERE     IsEnable = 1
@@ -176,12 +175,6 @@ namespace Zenrinex.Core.Services.BASE
                                     var childDepts = await GetDeptList(depts, _deptId);
                                     deptIds.AddRange(childDepts.Select(x => x.DeptID.Value).ToList());
                                 }
-
-                            }
-                            else
-                            {
-                                deptIds.AddRange(_deptIds);
-                            }
 
                         }
                         deptIds = deptIds.Distinct().ToList();
