@@ -64,7 +64,7 @@ namespace SqlSugar
         public QueryableProvider<T> SplitTable(DateTime beginTime, DateTime endTime)
         {
             var splitHelper = db.SplitHelper<T>();
-            _filters.Add(x => splitHelper.GetSplitTime(x) >= beginTime && splitHelper.GetSplitTime(x) <= endTime);
+            _filters.Add(x => splitHelper.GetSplitTime(x) is var time && time >= beginTime && time <= endTime);
             source = async where =>
             {
                 var tables = await splitHelper.GetTablesAsync(beginTime, endTime);

@@ -27,6 +27,7 @@ namespace SqlSugar
     {
         private readonly SplitType _splitType = typeof(T).GetCustomAttribute<SplitTableAttribute>().SplitType;
         private readonly EntityInfo _entityInfo = db.EntityMaintenance.GetEntityInfo(typeof(T));
+        private readonly PropertyInfo _splitField = typeof(T).GetProperties().FirstOrDefault(x => x.GetCustomAttribute<SplitFieldAttribute>() != null);
 
         /// <summary>
         /// 日期所在周期的表名(按年为当年 01 月 01 日,按月为当月 01 日)
@@ -55,7 +56,7 @@ namespace SqlSugar
         /// </summary>
         internal DateTime GetSplitTime(T entity)
         {
-            return (DateTime)_entityInfo.Columns.First(x => x.PropertyInfo.GetCustomAttribute<SplitFieldAttribute>() != null).PropertyInfo.GetValue(entity);
+            return (DateTime)_splitField.GetValue(entity);
         }
 
         /// <summary>
