@@ -47,6 +47,7 @@ INSERT INTO Ghrs_PageSettingQuery VALUES ('F_Demo', 'Code', '编码', 'false', 1
             var header = Open(template.Data).GetRow(0);
             Assert.Equal(new[] { "编码", "归属", "日期" }, header.Cells.Select(x => x.StringCellValue));
             Assert.Equal(("必填", "输入日期"), (header.GetCell(0).CellComment.String.String, header.GetCell(2).CellComment.String.String));
+            Assert.Matches(@"^/Advanced/files/template/\d+/F_Demo\.xlsx$", (await service.DownloadExcel("../../../F_Demo")).Data.Replace('\\', '/'));
 
             var imported = await service.ImportExcel(Fill(template.Data, new[] { "A1", "7", "2026-05-01" }, new[] { "B2", "", "" }), "F_Demo");
             Assert.Equal((2, 0, null), (imported.Data.SuccessCount, imported.Data.ErrorCount, imported.Data.filePath));
@@ -63,6 +64,10 @@ INSERT INTO Ghrs_PageSettingQuery VALUES ('F_Demo', 'Code', '编码', 'false', 1
             export = await service.ExportExcel(new QueryExport { menuName = "F_Demo", exportSet = new ExportSet { TitleName = "选中", SelectRowKeys = new() { id }, ExFields = new() { "DataBelongID", "Name" } } });
             sheet = Open(export.Data.filePath, "sheet1");
             Assert.Equal(("归属", 3), (sheet.GetRow(1).Cells.Single().StringCellValue, sheet.LastRowNum + 1));
+
+            export = await service.ExportExcel(new QueryExport { menuName = "F_Demo", exportSet = new ExportSet { TitleName = "../../上级" } });
+            Assert.Matches(@"^/Advanced/files/export/\d+/上级\.xlsx$", export.Data.filePath.Replace('\\', '/'));
+            Assert.Equal("../../上级", Open(export.Data.filePath, "sheet1").GetRow(0).GetCell(0).StringCellValue);
         }
 
         [Fact]

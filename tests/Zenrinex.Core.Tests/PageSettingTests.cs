@@ -39,6 +39,7 @@ INSERT INTO Ghrs_PageSettingEdit (pageNo, field, mkey, label, icon, required, ed
 
             await service.Db.Ado.ExecuteCommandAsync("UPDATE Ghrs_LangKey SET LangValue = 'Changed'");
             Assert.Equal("Save", (await service.QueryForm(new QueryForm { menuName = "F_Demo" })).result.DT_PageMutiMsg.Single(x => x.field == "GHR_Page_Save").label);
+            Assert.Equal("Changed", (await service.QueryForm(new QueryForm { menuName = "F_Demo", langId = 2 })).result.DT_PageMutiMsg.Single(x => x.field == "GHR_Page_Save").label);
         }
 
         [Fact]

@@ -1,9 +1,25 @@
+using System.Security.Claims;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using Zenrinex.Core.Model;
+using Zenrinex.Core.Services.BASE;
+using Zenrinex.Core.UserManager;
 
 namespace Zenrinex.Core.Tests
 {
+    // 不继承实体的 DTO
+    public class DemoView
+    {
+        public string Code { get; set; }
+        public int? DataBelongID { get; set; }
+        public string DataBelongName { get; set; }
+    }
+
+    public class DemoNameView
+    {
+        public string DataBelongName { get; set; }
+    }
+
     public class QueryFilterPageTests
     {
         // 用户1 的数据角色只允许数据归属 100;用户2 的角色允许全部
@@ -31,6 +47,8 @@ INSERT INTO Ghrs_DataRoleDetail VALUES (1, 2, 100, 0, 1);";
             var dto = await service.QueryById(id);
             Assert.Equal("张三 于  2026-03-04 05:06  创建", dto.CreateDataInfo);
             Assert.Equal("李四 于 2026-03-05 09:00  最后修改", dto.UpdateDataInfo);
+            UserContext.Context.User = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim("LangId", "2") }));
+            Assert.Equal("Li Si 于 2026-03-05 09:00  最后修改", (await service.QueryById(id)).UpdateDataInfo);
             await service.Update(new { Id = id, IsEnable = 0 });
             Assert.Null(await service.QueryById(id));
         }
@@ -48,6 +66,10 @@ INSERT INTO Ghrs_DataRoleDetail VALUES (1, 2, 100, 0, 1);";
 
             var filter = new QueryBody { jsonParam = JObject.Parse(@"{""Code"":{""operationKey"":""NotEqual"",""columnValue"":""A1""},""Unknown"":{""operationKey"":""Equal"",""columnValue"":""x""}}") };
             Assert.Equal(new[] { "E5", "B2" }, (await service.QueryFilterPage(filter)).result.DT_TableDataT1.Select(x => x.Code));
+
+            var view = await new BaseServices<Demo, DemoView, Demo, DemoEdit>(service.BaseDal).QueryFilterPage(new QueryBody { orderBy = "Code" });
+            Assert.Equal(("A1", "总部"), (view.result.DT_TableDataT1[0].Code, view.result.DT_TableDataT1[0].DataBelongName));
+            Assert.Null((await new BaseServices<Demo, DemoNameView, Demo, DemoEdit>(service.BaseDal).QueryFilterPage(new QueryBody())).result.DT_TableDataT1[0].DataBelongName);
         }
 
         [Fact]

@@ -200,13 +200,13 @@ namespace Zenrinex.Core.Services.BASE
             if (entitys != null)
             {
                 //填充DataBelongName
-                PropertyInfo dyDataBelongID = entityType.GetProperty("DataBelongID");
+                PropertyInfo dyDataBelongID = typeof(TEntityDto).GetProperty("DataBelongID");
                 Type entityTypeDto = typeof(TEntityDto);
                 if (entityTypeDto.GetGenericProperties().Any(x => x.Name == "DataBelongName")) 
                 {
                     for (int i = 0; i < entitys.Count; i++)
                     {
-                        var value = dyDataBelongID.GetValue(entitys[i]);
+                        var value = dyDataBelongID?.GetValue(entitys[i]);
                         if (value != null)
                         {
                             PropertyInfo dyDataBelongName = entityTypeDto.GetProperty("DataBelongName");
@@ -271,7 +271,7 @@ namespace Zenrinex.Core.Services.BASE
             {
                 Directory.CreateDirectory(environmentPath + filePathRelative);
             }
-            filePathRelative += $"{body.exportSet.TitleName}.xlsx";
+            filePathRelative += $"{System.IO.Path.GetFileName(body.exportSet.TitleName)}.xlsx";
             NPOIHelper.ExportExcel(dataTable, body.exportSet.TitleName, 
                 "sheet1", environmentPath + filePathRelative);
 

@@ -33,7 +33,7 @@ namespace Zenrinex.Core.Helper
                     cell.CellComment.String = new XSSFRichTextString(columns[i].Comment);
                 }
             }
-            string filePathRelative = $"{Separator}files{Separator}template{Separator}{SnowFlakeSingle.instance.getID()}{Separator}{menuName}.xlsx";
+            string filePathRelative = $"{Separator}files{Separator}template{Separator}{SnowFlakeSingle.instance.getID()}{Separator}{Path.GetFileName(menuName)}.xlsx";
             workbook.Save(FileHelper.GetPhysicsPath() + filePathRelative);
             return "/Advanced" + filePathRelative;
         }
@@ -43,7 +43,7 @@ namespace Zenrinex.Core.Helper
         /// </summary>
         public static async Task<(string, string)> GetImportFilePath(IFormFile file, string menuName)
         {
-            string originPath = $"{Separator}files{Separator}import{Separator}{menuName}{Separator}";
+            string originPath = $"{Separator}files{Separator}import{Separator}{Path.GetFileName(menuName)}{Separator}";
             string filePath = FileHelper.GetPhysicsPath() + originPath + SnowFlakeSingle.instance.getID() + FileHelper.GetPostfixStr(file.FileName);
             Directory.CreateDirectory(Path.GetDirectoryName(filePath));
             using var stream = File.Create(filePath);

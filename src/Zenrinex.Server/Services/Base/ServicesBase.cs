@@ -55,7 +55,7 @@ namespace Zenrinex.Core.Services.BASE
             string text = val.Columns.Where((EntityColumnInfo x) => x.IsPrimarykey).FirstOrDefault()
                 ?.DbColumnName ?? "Id";
             sbyte value = 1;
-            string sql = $@"DECLARE @langId   INT = 1;
+            string sql = $@"DECLARE @langId   INT = @pLangId;
                 SELECT *,
                          isnull
                          ((SELECT CASE WHEN @langId = 1 THEN UserName ELSE UserEname END
@@ -84,7 +84,7 @@ namespace Zenrinex.Core.Services.BASE
                           UpdateDataInfo
                 FROM {val.DbTableName} a
                 WHERE a.{text} = @ID AND IsEnable='{value}'";
-            return await Db.Ado.SqlQuerySingleAsync<TEntityDto>(sql, new { ID = objId });
+            return await Db.Ado.SqlQuerySingleAsync<TEntityDto>(sql, new { ID = objId, pLangId = LangId ?? 1 });
         }
 
         public async Task<TEntityDto> QueryById(object objId, bool blnUseCache = false)
@@ -217,7 +217,7 @@ namespace Zenrinex.Core.Services.BASE
             JM_PageFormT1.PageForm = pageForm;
 
             // === 前端提示 Action ===
-            List<DT_PageMutiMsg>? DT_PageMutiMsg = await _caching.GetAsync<List<DT_PageMutiMsg>>("DT_PageMutiMsg");
+            List<DT_PageMutiMsg>? DT_PageMutiMsg = await _caching.GetAsync<List<DT_PageMutiMsg>>("DT_PageMutiMsg" + body.langId);
             if (DT_PageMutiMsg == null || (DT_PageMutiMsg != null && !DT_PageMutiMsg.Any()))
             {
                 text = $@"SELECT Langkey field,
@@ -239,7 +239,7 @@ namespace Zenrinex.Core.Services.BASE
                 DT_PageMutiMsg = Db.Ado.SqlQuery<DT_PageMutiMsg>(text, new { langId = body.langId });
                 if (DT_PageMutiMsg.Any())
                 {
-                    await _caching.SetAsync<List<DT_PageMutiMsg>>("DT_PageMutiMsg", DT_PageMutiMsg);
+                    await _caching.SetAsync<List<DT_PageMutiMsg>>("DT_PageMutiMsg" + body.langId, DT_PageMutiMsg);
                 }
             }
 
