@@ -200,8 +200,8 @@ namespace Zenrinex.Core.Services.BASE
             if (entitys != null)
             {
                 //填充DataBelongName
-                PropertyInfo dyDataBelongID = typeof(TEntityDto).GetProperty("DataBelongID");
                 Type entityTypeDto = typeof(TEntityDto);
+                PropertyInfo dyDataBelongID = entityTypeDto.GetProperty("DataBelongID");
                 if (entityTypeDto.GetGenericProperties().Any(x => x.Name == "DataBelongName")) 
                 {
                     for (int i = 0; i < entitys.Count; i++)
