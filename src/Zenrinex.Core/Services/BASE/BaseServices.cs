@@ -49,12 +49,9 @@ namespace Zenrinex.Core.Services.BASE
 
         public virtual async Task<TEntityDto> QueryById(object objId)
         {
-            TEntity tbe = new TEntity();
-            Mapper.Map(tbe).ToANew<TEntityDto>();
-            EntityInfo val = Db.EntityMaintenance.GetEntityInfo(typeof(TEntity));
-            string text = val.Columns.Where((EntityColumnInfo x) => x.IsPrimarykey).FirstOrDefault()
+            EntityInfo entityInfo = Db.EntityMaintenance.GetEntityInfo(typeof(TEntity));
+            string primaryKey = entityInfo.Columns.Where(x => x.IsPrimarykey).FirstOrDefault()
                 ?.DbColumnName ?? "Id";
-            sbyte value = 1;
             string sql = $@"DECLARE @langId   INT = @pLangId;
                 SELECT *,
                          isnull
@@ -82,8 +79,8 @@ namespace Zenrinex.Core.Services.BASE
                        + [dbo].[FLangKeyToValue]
                          ('GHR_Common_000080', @langId, ' 最后修改')
                           UpdateDataInfo
-                FROM {val.DbTableName} a
-                WHERE a.{text} = @ID AND IsEnable='{value}'";
+                FROM {entityInfo.DbTableName} a
+                WHERE a.{primaryKey} = @ID AND IsEnable='1'";
             return await Db.Ado.SqlQuerySingleAsync<TEntityDto>(sql, new { ID = objId, pLangId = LangId ?? 1 });
         }
 
@@ -100,11 +97,11 @@ namespace Zenrinex.Core.Services.BASE
         public virtual async Task<ServiceFormResult<TEntityDto>> QueryForm(QueryForm body)
         {
             ServiceFormResult<TEntityDto> result = new ServiceFormResult<TEntityDto>();
-            string text = string.Empty;
+            string sql = string.Empty;
             if (body.id.HasValue)
             {
                 var entityType = typeof(TEntity);
-                text = $@"DECLARE @langId   INT = @pLangId,@ID BIGINT = @pId;
+                sql = $@"DECLARE @langId   INT = @pLangId,@ID BIGINT = @pId;
 
                 SELECT *,
                          isnull
@@ -133,8 +130,8 @@ namespace Zenrinex.Core.Services.BASE
                          ('GHR_Common_000080', @langId, ' 最后修改')
                           UpdateDataInfo
                 FROM {EntityProperties.GetEntityTableName(entityType)} a
-                WHERE a.Id = @ID"; ;
-                result.result.DT_TableDataT1 = await Db.Ado.SqlQueryAsync<TEntityDto>(text, new { pLangId = body.langId, pId = body.id });
+                WHERE a.Id = @ID";
+                result.result.DT_TableDataT1 = await Db.Ado.SqlQueryAsync<TEntityDto>(sql, new { pLangId = body.langId, pId = body.id });
             }
             else
             {
@@ -143,15 +140,15 @@ namespace Zenrinex.Core.Services.BASE
             }
 
             dynamic JM_PageFormActionsT1 = new ExpandoObject();
-            text = $@"SELECT field fnKey, [dbo].[FLangKeyToValue] (mkey, @langId, label) fnTitle, icon
+            sql = $@"SELECT field fnKey, [dbo].[FLangKeyToValue] (mkey, @langId, label) fnTitle, icon
                 FROM Ghrs_PageSettingEdit
                 WHERE IsEnable = 1 AND pageNo = @menuName AND elementType = 'FnKey'";
-            JM_PageFormActionsT1.Toolbar = await Db.Ado.SqlQueryAsync<FormToolbar>(text, new { menuName = body.menuName, langId = body.langId });
+            JM_PageFormActionsT1.Toolbar = await Db.Ado.SqlQueryAsync<FormToolbar>(sql, new { menuName = body.menuName, langId = body.langId });
 
             // ===列配置表===
             dynamic JM_TableColumnT1 = new ExpandoObject();
             JArray tableColumn = new JArray();
-            text = $@"SELECT field,
+            sql = $@"SELECT field,
                        [dbo].[FLangKeyToValue] (mkey, @langId, label)
                           label,
                        required,
@@ -170,7 +167,7 @@ namespace Zenrinex.Core.Services.BASE
                 WHERE     IsEnable = 1
                       AND pageNo = @menuName
                       AND elementType NOT IN ('FnKey', 'PageGroup');";
-            DataTable dtTableColumn = await Db.Ado.GetDataTableAsync(text, new { menuName = body.menuName, langId = body.langId });
+            DataTable dtTableColumn = await Db.Ado.GetDataTableAsync(sql, new { menuName = body.menuName, langId = body.langId });
             for (int i = 0; i < dtTableColumn.Rows.Count; i++)
             {
                 JObject detailsObj = new JObject();
@@ -188,8 +185,7 @@ namespace Zenrinex.Core.Services.BASE
                 detailsObj.Add(new JProperty("isSingleColumn", !string.IsNullOrWhiteSpace(dtTableColumn.Rows[i]["isSingleColumn"].ToString()) ? Convert.ToInt32(dtTableColumn.Rows[i]["isSingleColumn"]) : null));
                 detailsObj.Add(new JProperty("multipleSelect", !string.IsNullOrWhiteSpace(dtTableColumn.Rows[i]["multipleSelect"].ToString()) ? Convert.ToBoolean(dtTableColumn.Rows[i]["multipleSelect"]) : null));
 
-                JObject transform = detailsObj;
-                tableColumn.Add(transform);
+                tableColumn.Add(detailsObj);
             }
             JM_TableColumnT1.TableColumn = tableColumn;
 
@@ -203,11 +199,11 @@ namespace Zenrinex.Core.Services.BASE
                 new JProperty("labelWidth", 120),
                 new JProperty("layout", "horizontal")
             };
-            text = $@"SELECT [dbo].[FLangKeyToValue] (MKey, @langId, MenuName) pageTitle,
+            sql = $@"SELECT [dbo].[FLangKeyToValue] (MKey, @langId, MenuName) pageTitle,
                        IUDProcedure apiName
                 FROM Ghrs_Menu
                 WHERE MenuNo = @menuName AND IsEnable = 1";
-            dtTableColumn = await Db.Ado.GetDataTableAsync(text, new { menuName = body.menuName, langId = body.langId });
+            dtTableColumn = await Db.Ado.GetDataTableAsync(sql, new { menuName = body.menuName, langId = body.langId });
             if (dtTableColumn.Rows.Count > 0)
             {
                 pageFormItem.Add(new JProperty("pageTitle", dtTableColumn.Rows[0]["pageTitle"].ToString()));
@@ -217,10 +213,10 @@ namespace Zenrinex.Core.Services.BASE
             JM_PageFormT1.PageForm = pageForm;
 
             // === 前端提示 Action ===
-            List<DT_PageMutiMsg>? DT_PageMutiMsg = await _caching.GetAsync<List<DT_PageMutiMsg>>("DT_PageMutiMsg" + body.langId);
+            List<DT_PageMutiMsg> DT_PageMutiMsg = await _caching.GetAsync<List<DT_PageMutiMsg>>("DT_PageMutiMsg" + body.langId);
             if (DT_PageMutiMsg == null || (DT_PageMutiMsg != null && !DT_PageMutiMsg.Any()))
             {
-                text = $@"SELECT Langkey field,
+                sql = $@"SELECT Langkey field,
                        CASE @langId
                           WHEN 1 THEN isnull (Value01, LangValue)
                           WHEN 2 THEN isnull (Value02, LangValue)
@@ -236,7 +232,7 @@ namespace Zenrinex.Core.Services.BASE
                 FROM Ghrs_LangKey
                 WHERE     (LangKey LIKE 'GHR_Page%' OR LangKey LIKE 'GHR_Common%')
                       AND IsEnable = 1";
-                DT_PageMutiMsg = Db.Ado.SqlQuery<DT_PageMutiMsg>(text, new { langId = body.langId });
+                DT_PageMutiMsg = Db.Ado.SqlQuery<DT_PageMutiMsg>(sql, new { langId = body.langId });
                 if (DT_PageMutiMsg.Any())
                 {
                     await _caching.SetAsync<List<DT_PageMutiMsg>>("DT_PageMutiMsg" + body.langId, DT_PageMutiMsg);
@@ -456,8 +452,7 @@ namespace Zenrinex.Core.Services.BASE
         public async Task<TEntity> QuerySingle(Expression<Func<TEntity, bool>> whereExpression)
         {
             List<TEntity> list = await BaseDal.Query(whereExpression);
-            TEntity val = list?.FirstOrDefault();
-            return (val == null) ? null : val;
+            return list?.FirstOrDefault();
         }
         #endregion
     }
