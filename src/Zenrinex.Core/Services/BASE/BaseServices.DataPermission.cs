@@ -19,7 +19,7 @@ namespace Zenrinex.Core.Services.BASE
 {
     public partial class BaseServices<TEntity, TEntityDto, TInsertDto, TEditDto> : IBaseServices<TEntity, TEntityDto, TInsertDto, TEditDto> where TEntity : class, new()
     {
-        #region 默认的 CURD 方法
+        #region 数据权限
 
         /// <summary>
         /// 根据数据权取当前人员
@@ -36,17 +36,13 @@ namespace Zenrinex.Core.Services.BASE
             {
                 date = DateTime.Now;
             }
-            var d_Date = date;
-
-            var loginUserId = userId;
-
             var staffSelfId = UtilHelper.IsNullOrEmpty(staffId) ? -1 : staffId.Value;
 
             string sql1 = $"SELECT CompanySpecCode\r\n                        FROM ghro_company\r\n                        WHERE IsEnable = 1";
             await Db.Ado.GetStringAsync(sql1);
 
 
-            var _zeng = 0;
+            var _userDeptId = 0;
 
             string sql = @"SELECT b.DataRoleID,
                 DataRoleType,
@@ -65,7 +61,7 @@ namespace Zenrinex.Core.Services.BASE
                AND b.DataRoleId = a.DataRoleId
          ORDER BY DataRoleType, DeptType DESC";
 
-            var dataRoles = await Db.Ado.SqlQueryAsync<Ghrs_UserDataRoleExtend>(sql, new { UserID = loginUserId });
+            var dataRoles = await Db.Ado.SqlQueryAsync<Ghrs_UserDataRoleExtend>(sql, new { UserID = userId });
 
             var staffQuery = Db.Queryable<Ghra_Staff>();
 
@@ -219,7 +215,7 @@ namespace Zenrinex.Core.Services.BASE
                     return new List<int>();
                 }
 
-                var _CompanyId = staffInfo.DeptID;
+                var _staffDeptId = staffInfo.DeptID;
                 var _titleId = staffInfo.TitleID;
                 var _gradeId = staffInfo.GradeID;
                 var _zoneId = staffInfo.ZoneID;
@@ -310,19 +306,19 @@ namespace Zenrinex.Core.Services.BASE
                     }
                     if (dataRole.DeptType == 7)
                     {
-                        if (_zeng == 0)
+                        if (_userDeptId == 0)
                         {
-                            _zeng = await Db.Ado.GetIntAsync(@"SELECT DeptID 
+                            _userDeptId = await Db.Ado.GetIntAsync(@"SELECT DeptID 
                                 FROM Ghra_staff
                                 WHERE StaffID = @StaffID", new { StaffID = userInfo.UserStaffID });
                         }
-                        if (_CompanyId != _zeng) continue;
+                        if (_staffDeptId != _userDeptId) continue;
                     }
                     if (dataRole.DeptType == 6)
                     {
-                        if (_zeng == 0)
+                        if (_userDeptId == 0)
                         {
-                            _zeng = await Db.Ado.GetIntAsync(@"SELECT DeptID 
+                            _userDeptId = await Db.Ado.GetIntAsync(@"SELECT DeptID 
                                 FROM Ghra_staff
                                 WHERE StaffID = @StaffID", new { StaffID = userInfo.UserStaffID });
                         }
@@ -330,7 +326,7 @@ namespace Zenrinex.Core.Services.BASE
                                              @UserDeptID,
                                              @Date,
                                              1)";
-                        if (await Db.Ado.GetIntAsync(sql_staffInfo, new { DeptID = _CompanyId, UserDeptID = _zeng, Date = d_Date }) == 0) continue;
+                        if (await Db.Ado.GetIntAsync(sql_staffInfo, new { DeptID = _staffDeptId, UserDeptID = _userDeptId, Date = date }) == 0) continue;
 
                     }
                     if (dataRole.DeptType == 5)
@@ -340,7 +336,7 @@ namespace Zenrinex.Core.Services.BASE
                         WHERE     IsEnable = 1
                               AND DeptAssID = @UserStaffID
                               AND DeptID = @DeptID";
-                        if (await Db.Ado.GetIntAsync(sql_staffInfo, new { UserStaffID = userInfo.UserStaffID, DeptID = _CompanyId }) == 0) continue;
+                        if (await Db.Ado.GetIntAsync(sql_staffInfo, new { UserStaffID = userInfo.UserStaffID, DeptID = _staffDeptId }) == 0) continue;
                     }
                     if (dataRole.DeptType == 4)
                     {
@@ -352,7 +348,7 @@ namespace Zenrinex.Core.Services.BASE
                                                           DeptID,
                                                           @Date,
                                                           1) = 1";
-                        if (await Db.Ado.GetIntAsync(sql_staffInfo, new { UserStaffID = userInfo.UserStaffID, DeptID = _CompanyId, Date = d_Date }) == 0) continue;
+                        if (await Db.Ado.GetIntAsync(sql_staffInfo, new { UserStaffID = userInfo.UserStaffID, DeptID = _staffDeptId, Date = date }) == 0) continue;
                     }
                     if (dataRole.DeptType == 3)
                     {
@@ -361,7 +357,7 @@ namespace Zenrinex.Core.Services.BASE
                 WHERE     IsEnable = 1
                       AND DeptManagerID = @UserStaffID
                       AND DeptID = @DeptID";
-                        if (await Db.Ado.GetIntAsync(sql_staffInfo, new { UserStaffID = userInfo.UserStaffID, DeptID = _CompanyId }) == 0) continue;
+                        if (await Db.Ado.GetIntAsync(sql_staffInfo, new { UserStaffID = userInfo.UserStaffID, DeptID = _staffDeptId }) == 0) continue;
                     }
                     if (dataRole.DeptType == 2)
                     {
@@ -373,7 +369,7 @@ namespace Zenrinex.Core.Services.BASE
                                                   DeptID,
                                                   @Date,
                                                   1) = 1";
-                        if (await Db.Ado.GetIntAsync(sql_staffInfo, new { UserStaffID = userInfo.UserStaffID, DeptID = _CompanyId, Date = d_Date }) == 0) continue;
+                        if (await Db.Ado.GetIntAsync(sql_staffInfo, new { UserStaffID = userInfo.UserStaffID, DeptID = _staffDeptId, Date = date }) == 0) continue;
                     }
                     if (dataRole.DeptType == 1)
                     {
@@ -384,7 +380,7 @@ namespace Zenrinex.Core.Services.BASE
                                   AND @DeptID = DataID
                                   AND DataTypeID = 1
                                   AND IncludeSub = 0";
-                        if(await Db.Ado.GetIntAsync(sql_staffInfo, new { DataRoleID = dataRole.DataRoleID, DeptID = _CompanyId }) == 0)
+                        if(await Db.Ado.GetIntAsync(sql_staffInfo, new { DataRoleID = dataRole.DataRoleID, DeptID = _staffDeptId }) == 0)
                         {
                             sql_staffInfo = @"SELECT count (1)
                   FROM Ghrs_DataRoleDetail
@@ -396,7 +392,7 @@ namespace Zenrinex.Core.Services.BASE
                                                     1) = 1
                         AND DataTypeID = 1
                         AND IncludeSub = 1";
-                        if (await Db.Ado.GetIntAsync(sql_staffInfo, new { DataRoleID = dataRole.DataRoleID, DeptID = _CompanyId, Date = d_Date }) == 0) continue;
+                        if (await Db.Ado.GetIntAsync(sql_staffInfo, new { DataRoleID = dataRole.DataRoleID, DeptID = _staffDeptId, Date = date }) == 0) continue;
                         }
                         
                     }
