@@ -123,10 +123,10 @@ namespace Zenrinex.Core.Services.BASE
             {
                 return null;
             }
-            List<Ghrs_ParaDetail> ghm_StaffHireList = await _caching.GetAsync<List<Ghrs_ParaDetail>>(key);
-            if (ghm_StaffHireList == null || (ghm_StaffHireList != null && !ghm_StaffHireList.Any()))
+            List<Ghrs_ParaDetail> paraDetails = await _caching.GetAsync<List<Ghrs_ParaDetail>>(key);
+            if (paraDetails == null || (paraDetails != null && !paraDetails.Any()))
             {
-                var strWhere = @"SELECT *
+                var sql = @"SELECT *
 FROM Ghrs_ParaDetail
 WHERE     ParaMasterId IN (SELECT ParaMasterId
                           FROM Ghrs_ParaMaster
@@ -138,15 +138,15 @@ WHERE     ParaMasterId IN (SELECT ParaMasterId
                                                    'GHRAttend','Performance','Survey'))
       AND IsEnable = 1
 ORDER BY SortNo ASC";
-                ghm_StaffHireList = DbAccess.QueryList<Ghrs_ParaDetail>(strWhere, new { key = key ?? string.Empty });
-                if (ghm_StaffHireList.Any())
+                paraDetails = DbAccess.QueryList<Ghrs_ParaDetail>(sql, new { key = key ?? string.Empty });
+                if (paraDetails.Any())
                 {
-                    await _caching.SetAsync(key, ghm_StaffHireList);
+                    await _caching.SetAsync(key, paraDetails);
                 }
             }
-            if (ghm_StaffHireList.Any(x => x.ParaDetailNo == value))
+            if (paraDetails.Any(x => x.ParaDetailNo == value))
             {
-                label = ghm_StaffHireList.Where(x => x.ParaDetailNo == value).FirstOrDefault()?.ParaDetailName;
+                label = paraDetails.Where(x => x.ParaDetailNo == value).FirstOrDefault()?.ParaDetailName;
             }
             return label;
 
@@ -162,10 +162,10 @@ ORDER BY SortNo ASC";
             {
                 return null;
             }
-            List<Ghrs_ParaDetail> ghm_StaffHireList = await _caching.GetAsync<List<Ghrs_ParaDetail>>(key);
-            if (ghm_StaffHireList == null || (ghm_StaffHireList != null && !ghm_StaffHireList.Any()))
+            List<Ghrs_ParaDetail> paraDetails = await _caching.GetAsync<List<Ghrs_ParaDetail>>(key);
+            if (paraDetails == null || (paraDetails != null && !paraDetails.Any()))
             {
-                var strWhere = @"SELECT *
+                var sql = @"SELECT *
 FROM Ghrs_ParaDetail
 WHERE     ParaMasterId IN (SELECT ParaMasterId
                           FROM Ghrs_ParaMaster
@@ -177,13 +177,13 @@ WHERE     ParaMasterId IN (SELECT ParaMasterId
                                                    'GHRAttend'))
       AND IsEnable = 1
 ORDER BY SortNo ASC";
-                ghm_StaffHireList = DbAccess.QueryList<Ghrs_ParaDetail>(strWhere, new { key });
-                if (ghm_StaffHireList.Any())
+                paraDetails = DbAccess.QueryList<Ghrs_ParaDetail>(sql, new { key });
+                if (paraDetails.Any())
                 {
-                    await _caching.SetAsync(key, ghm_StaffHireList);
+                    await _caching.SetAsync(key, paraDetails);
                 }
             }
-            return ghm_StaffHireList;
+            return paraDetails;
 
         }
         /// <summary>
@@ -199,15 +199,15 @@ ORDER BY SortNo ASC";
             {
                 return null;
             }
-            var strWhere = @"SELECT [dbo].[FLangKeyToValue](mkey,1,ParaDetailName) ParaDetailName
+            var sql = @"SELECT [dbo].[FLangKeyToValue](mkey,1,ParaDetailName) ParaDetailName
 FROM Ghrs_ParaDetail
 where IsEnable=1
   and ParaTypeNo = @ParaTypeNo
   and ParaMasterNo = @ParaMasterNo
   and ParaDetailNo in (select value from Openjson(@value))
 ORDER BY SortNo ASC";
-            var ghm_StaffHireList = DbAccess.QueryList<Ghrs_ParaDetail>(strWhere, new { ParaTypeNo = ParaTypeNo ?? string.Empty, ParaMasterNo = ParaMasterNo ?? string.Empty, value });
-            return string.Join(",", ghm_StaffHireList.Select(o => o.ParaDetailName));
+            var paraDetails = DbAccess.QueryList<Ghrs_ParaDetail>(sql, new { ParaTypeNo = ParaTypeNo ?? string.Empty, ParaMasterNo = ParaMasterNo ?? string.Empty, value });
+            return string.Join(",", paraDetails.Select(o => o.ParaDetailName));
         }
         /// <summary>
         /// 获取参数类型枚举值翻译
@@ -225,10 +225,10 @@ ORDER BY SortNo ASC";
 FROM Ghrs_ParaDetail
 WHERE     ParaDetailId ='{id}'";
             var ParaMasterNo = DbAccess.ExecuteScalar(ParaMasterNoSql);
-            List<Ghrs_ParaDetail> ghm_StaffHireList = await _caching.GetAsync<List<Ghrs_ParaDetail>>(UtilHelper.ObjToString(ParaMasterNo));
-            if (ghm_StaffHireList == null || (ghm_StaffHireList != null && !ghm_StaffHireList.Any()))
+            List<Ghrs_ParaDetail> paraDetails = await _caching.GetAsync<List<Ghrs_ParaDetail>>(UtilHelper.ObjToString(ParaMasterNo));
+            if (paraDetails == null || (paraDetails != null && !paraDetails.Any()))
             {
-                var strWhere = @"SELECT *
+                var sql = @"SELECT *
 FROM Ghrs_ParaDetail
 WHERE     ParaMasterId IN (SELECT ParaMasterId
                           FROM Ghrs_ParaMaster
@@ -240,15 +240,15 @@ WHERE     ParaMasterId IN (SELECT ParaMasterId
                                                    'GHRAttend'))
       AND IsEnable = 1
 ORDER BY SortNo ASC";
-                ghm_StaffHireList = DbAccess.QueryList<Ghrs_ParaDetail>(strWhere, new { ParaMasterNo = UtilHelper.ObjToString(ParaMasterNo) ?? string.Empty });
-                if (ghm_StaffHireList.Any())
+                paraDetails = DbAccess.QueryList<Ghrs_ParaDetail>(sql, new { ParaMasterNo = UtilHelper.ObjToString(ParaMasterNo) ?? string.Empty });
+                if (paraDetails.Any())
                 {
-                    await _caching.SetAsync(UtilHelper.ObjToString(ParaMasterNo), ghm_StaffHireList);
+                    await _caching.SetAsync(UtilHelper.ObjToString(ParaMasterNo), paraDetails);
                 }
             }
-            if (ghm_StaffHireList.Any(x => x.ParaDetailId == id))
+            if (paraDetails.Any(x => x.ParaDetailId == id))
             {
-                label = ghm_StaffHireList.Where(x => x.ParaDetailId == id).FirstOrDefault()?.ParaDetailName;
+                label = paraDetails.Where(x => x.ParaDetailId == id).FirstOrDefault()?.ParaDetailName;
             }
             return label;
 
@@ -267,19 +267,19 @@ ORDER BY SortNo ASC";
             }
             if (_caching != null)
             {
-                List<Ghrs_DataBelong> ghm_StaffHireList = await _caching.GetAsync<List<Ghrs_DataBelong>>("DataBelong");
-                if (ghm_StaffHireList == null || (ghm_StaffHireList != null && !ghm_StaffHireList.Any()))
+                List<Ghrs_DataBelong> dataBelongs = await _caching.GetAsync<List<Ghrs_DataBelong>>("DataBelong");
+                if (dataBelongs == null || (dataBelongs != null && !dataBelongs.Any()))
                 {
-                    ghm_StaffHireList = await Db.Queryable<Ghrs_DataBelong>().ToListAsync();
-                    if (ghm_StaffHireList.Any())
+                    dataBelongs = await Db.Queryable<Ghrs_DataBelong>().ToListAsync();
+                    if (dataBelongs.Any())
                     {
 
-                        await _caching.SetAsync("DataBelong", ghm_StaffHireList);
+                        await _caching.SetAsync("DataBelong", dataBelongs);
                     }
                 }
-                if (ghm_StaffHireList.Any(x => x.DataBelongId == id))
+                if (dataBelongs.Any(x => x.DataBelongId == id))
                 {
-                    label = ghm_StaffHireList.Where(x => x.DataBelongId == id).FirstOrDefault()?.DataBelongName;
+                    label = dataBelongs.Where(x => x.DataBelongId == id).FirstOrDefault()?.DataBelongName;
                 }
             }
             else
@@ -430,15 +430,15 @@ ORDER BY SortNo ASC";
         /// 递归单位部门
         /// </summary>
         /// <param name="depts"></param>
-        /// <param name="depts1"></param>
+        /// <param name="childDepts"></param>
         /// <param name="dept"></param>
-        public static void LoopToAppendChildren(List<Ghro_Dept> depts, List<Ghro_Dept> depts1, Ghro_Dept dept)
+        public static void LoopToAppendChildren(List<Ghro_Dept> depts, List<Ghro_Dept> childDepts, Ghro_Dept dept)
         {
-            List<Ghro_Dept> depts2 = depts.Where(x => x.ParentDeptID == dept.DeptID).ToList();
-            depts1.AddRange(depts2);
-            foreach (Ghro_Dept dept2 in depts2)
+            List<Ghro_Dept> subDepts = depts.Where(x => x.ParentDeptID == dept.DeptID).ToList();
+            childDepts.AddRange(subDepts);
+            foreach (Ghro_Dept subDept in subDepts)
             {
-                LoopToAppendChildren(depts, depts1, dept2);
+                LoopToAppendChildren(depts, childDepts, subDept);
             }
         }
         /// <summary>
@@ -454,9 +454,9 @@ ORDER BY SortNo ASC";
             if (!UtilHelper.IsNullOrEmpty(deptId))
             {
                 var dept = depts.Where(x => x.DeptID == deptId).FirstOrDefault();
-                var  deptIds =new List<Ghro_Dept>() { dept };
-                LoopToAppendChildren(depts, deptIds, dept);
-                return deptIds;
+                var  deptList =new List<Ghro_Dept>() { dept };
+                LoopToAppendChildren(depts, deptList, dept);
+                return deptList;
             }
             else
             {
@@ -528,7 +528,7 @@ ORDER BY SortNo ASC";
              'Re'+(select Top 1 ParameterValue from  Ghrs_Parameter where ParameterNo='GHRURL')+'/appOauth.html?jumpPage='+'F_APP_message/msgGroupList' url,
              'GHR' picurl,                
              '' htmlStr,                
-              '{string.Join<int>(',', staffIds.Select(x => x))}' toStaffIDs   
+              '{string.Join(',', staffIds)}' toStaffIDs   
                  for json path)
  -- select @Json 
   exec [dbo].[PS_CreateWorkwxMsg] @Json,'Resume'";
