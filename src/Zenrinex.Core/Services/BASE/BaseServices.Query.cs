@@ -315,7 +315,7 @@ namespace Zenrinex.Core.Services.BASE
         {
             var cols = Sort(fieldDescs, null);
             List<string> columns = cols.Item1;
-            List<string> fieldDescs2 = cols.Item2;
+            List<string> fieldLabels = cols.Item2;
             List<string> propertyNameList = new List<string>();
             if (propertyName != null)
                 propertyNameList.AddRange(propertyName);
@@ -339,7 +339,7 @@ namespace Zenrinex.Core.Services.BASE
                             }
                             if (columns[i] == pi.Name)
                             {
-                                result.Columns.Add(fieldDescs2[i], colType);
+                                result.Columns.Add(fieldLabels[i], colType);
                             }
                         }
                         else
@@ -405,12 +405,12 @@ namespace Zenrinex.Core.Services.BASE
             DataTable dt = ReportHelper.ReadImportExcel(filePath, "导入数据");
             List<QueryExportColumn> columns =await  QueryExportColumn(menuName);
 
-            (List<Dictionary<string, object>> dictList, int errorCount2) = await ReportHelper.ValidImportExcel(Db, columns, dt);
-            if (errorCount2 > 0)
+            (List<Dictionary<string, object>> dictList, int errorCount) = await ReportHelper.ValidImportExcel(Db, columns, dt);
+            if (errorCount > 0)
             {
                 NPOIHelper.ExportExcel(dt, null, "导入数据", FileHelper.GetPhysicsPath() + errorFileName);
                 data.filePath = "/Advanced" + errorFileName;
-                data.ErrorCount = errorCount2;
+                data.ErrorCount = errorCount;
             }
             else
             {
@@ -663,7 +663,7 @@ namespace Zenrinex.Core.Services.BASE
             {
                 CheckCodeExist(tableName, fieldName, fieldValue, modifyType, rowid, promptName, whereCondition);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
             }
@@ -714,7 +714,7 @@ namespace Zenrinex.Core.Services.BASE
                 }
                 return isCheckError;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
             }
